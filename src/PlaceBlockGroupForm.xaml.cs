@@ -72,7 +72,7 @@ namespace PlaceBlockGroup
             set
             {
                 // Setters raise PropertyChanged so bound combos follow a replaced collection; the
-                // constructor assigns the fields directly.
+                // constructor creates the collections through these properties.
                 justificationCellItems = value;
                 NotifyPropertyChanged();
             }
@@ -206,11 +206,11 @@ namespace PlaceBlockGroup
                 this.DataContext = this;
 
                 // controls
-                this.justificationCellItems = new ObservableCollection<string>();
-                this.spacingStyleItems = new ObservableCollection<string>();
-                this.upstreamBlockCollection = new ObservableCollection<Block>();
-                this.centerBlockCollection = new ObservableCollection<Block>();
-                this.downstreamBlockCollection = new ObservableCollection<Block>();
+                this.JustificationCellItems = new ObservableCollection<string>();
+                this.SpacingStyleItems = new ObservableCollection<string>();
+                this.UpStreamBlockCollection = new ObservableCollection<Block>();
+                this.CenterBlockCollection = new ObservableCollection<Block>();
+                this.DownStreamBlockCollection = new ObservableCollection<Block>();
 
                 this.InitializePayItemDatabase();
                 this.InitializeAECMergeDatabase();
@@ -232,7 +232,7 @@ namespace PlaceBlockGroup
                 this.UpdateJustificationCellItems();
                 // Created here because UpdateJustificationEdgeItems clears and refills this
                 // collection.
-                this.justificationEdgeItems = new ObservableCollection<string>();
+                this.JustificationEdgeItems = new ObservableCollection<string>();
                 this.UpdateJustificationEdgeItems();
 
                 this.UpdateBufferDistancesIsEnabled();
@@ -899,7 +899,7 @@ namespace PlaceBlockGroup
 
         #region FillCombo
 
-        private string GetCellLibraryPath(PayItem pi)
+        private static string GetCellLibraryPath(PayItem pi)
         {
             // A pay item without a library gives an empty path rather than the Blocks folder
             // itself.
@@ -911,7 +911,7 @@ namespace PlaceBlockGroup
             // X\bin\addin.dll this gives X\Data\Blocks\<BlockLibrary>.
             string root = new ApplicationFolders
             {
-                AssemblyLocation = this.GetType().Assembly.Location
+                AssemblyLocation = typeof(PlaceBlockGroupForm).Assembly.Location
             }.AppExecutable;
             root = Directory.GetParent(root).FullName;
             root = Directory.GetParent(root).FullName;
@@ -1066,7 +1066,7 @@ namespace PlaceBlockGroup
             PayItemUtility.UpstreamPayItem = this.FindPayItemFromCellNameAndCategory(category, Settings.Default.userUpstreamCell, Settings.Default.userUpstreamDisplayMember);
             foreach (PayItem pi in category.PayItems)
             {
-                upstreamBlockCollection.Add(this.BuidPIBlock(pi));
+                upstreamBlockCollection.Add(BuidPIBlock(pi));
             }
         }
 
@@ -1094,7 +1094,7 @@ namespace PlaceBlockGroup
             PayItemUtility.CenterPayItem = this.FindPayItemFromCellNameAndCategory(category, Settings.Default.userCenterCell, Settings.Default.userCenterDisplayMember);
             foreach (PayItem pi in category.PayItems)
             {
-                centerBlockCollection.Add(this.BuidPIBlock(pi));
+                centerBlockCollection.Add(BuidPIBlock(pi));
             }
         }
 
@@ -1122,11 +1122,11 @@ namespace PlaceBlockGroup
             PayItemUtility.DownstreamPayItem = this.FindPayItemFromCellNameAndCategory(category, Settings.Default.userDownstreamCell, Settings.Default.userDownstreamDisplayMember);
             foreach (PayItem pi in category.PayItems)
             {
-                downstreamBlockCollection.Add(this.BuidPIBlock(pi));
+                downstreamBlockCollection.Add(BuidPIBlock(pi));
             }
         }
 
-        private Block BuidPIBlock(PayItem pi)
+        internal static Block BuidPIBlock(PayItem pi)
         {
             // The Block keeps the pay item it was built from; the combos show it through
             // BlockDisplayMember.
@@ -1134,7 +1134,7 @@ namespace PlaceBlockGroup
             {
                 payitem = pi,
                 Name = pi.attributes.Block,
-                LibraryFilePath = this.GetCellLibraryPath(pi),
+                LibraryFilePath = GetCellLibraryPath(pi),
                 Description = pi.attributes.Description,
                 Id = pi.attributes.Id,
                 Level = pi.attributes.Layer,
@@ -1343,7 +1343,7 @@ namespace PlaceBlockGroup
                 return;
             }
             Drawing.Draw draw = new Drawing.Draw(this.UpStreamBlockCollection, this.CenterBlockCollection, this.DownStreamBlockCollection);
-            var selectedAligment = DrawBlockGroupUtility.GetAlignmentByName(Settings.Default.userElementId);
+            var selectedAligment = BlockGroupUtility.GetAlignmentByName(Settings.Default.userElementId);
 
             draw.CurveEntity = curveEntity1;
 
@@ -1819,10 +1819,6 @@ namespace PlaceBlockGroup
             {
                 return;
             }
-            // Clearing selAlignment makes this and later end-point text use the non-alignment
-            // format until an entity is picked again.
-            selAlignment = null;
-
             Point3d startPoint = BlockGroupUtility.ReadPointFromCurve(curveEntity1);
 
             string formattedBeginPoint = BlockGroupUtility.FormatPointString(startPoint, selAlignment);

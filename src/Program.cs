@@ -17,6 +17,15 @@ namespace PlaceBlockGroup
         public static AECMergeDatabase aecdb { get; set; }
 
         /// <summary>
+        /// The PBG command opens the Place Block Group palette.
+        /// </summary>
+        [Autodesk.AutoCAD.Runtime.CommandMethod("PBG")]
+        public static void PBG()
+        {
+            Forms.FormLoader.MainUserForm();
+        }
+
+        /// <summary>
         /// This handler is empty, so attaching it to property changes saves nothing.
         /// </summary>
         public static void SaveSettings(object sender, System.ComponentModel.PropertyChangedEventArgs e)
