@@ -1481,23 +1481,15 @@ namespace PlaceBlockGroup
             double negOffsetDist = 0;
             if (posOffsetCurve != null)
             {
-                Point3d checkPoint = posOffsetCurve.GetPointAtDist(distToPoint);
                 // An offset curve can be shorter than its source, for example 90 long against 100
                 // on the inner side of an arc. A pick at distance 95 is then clamped to the offset
                 // curve's end.
-                if (distToPoint > posOffsetCurve.GetDistAtPoint(posOffsetCurve.EndPoint))
-                {
-                    checkPoint = posOffsetCurve.GetPointAtDist(posOffsetCurve.GetDistAtPoint(posOffsetCurve.EndPoint));
-                }
+                Point3d checkPoint = posOffsetCurve.GetPointAtDist(Math.Min(distToPoint, posOffsetCurve.GetDistAtPoint(posOffsetCurve.EndPoint)));
                 posOffsetDist = checkPoint.DistanceTo(this.lastCursorPoint);
             }
             if (negOffsetCurve != null)
             {
-                Point3d checkPoint = negOffsetCurve.GetPointAtDist(distToPoint);
-                if (distToPoint > negOffsetCurve.GetDistAtPoint(negOffsetCurve.EndPoint))
-                {
-                    checkPoint = negOffsetCurve.GetPointAtDist(negOffsetCurve.GetDistAtPoint(negOffsetCurve.EndPoint));
-                }
+                Point3d checkPoint = negOffsetCurve.GetPointAtDist(Math.Min(distToPoint, negOffsetCurve.GetDistAtPoint(negOffsetCurve.EndPoint)));
                 negOffsetDist = checkPoint.DistanceTo(this.lastCursorPoint);
             }
 
