@@ -66,27 +66,29 @@ namespace PlaceBlockGroup
 
             // The side database is not tied to a document and is opened read only with shared read
             // access, so the library file stays usable by others.
-            Autodesk.AutoCAD.DatabaseServices.Database db = new Autodesk.AutoCAD.DatabaseServices.Database(false, true);
-            db.ReadDwgFile(BlockLibrary, FileShare.Read, true, "");
-
-            using (var TR = db.TransactionManager.StartTransaction())
+            using (Autodesk.AutoCAD.DatabaseServices.Database db = new Autodesk.AutoCAD.DatabaseServices.Database(false, true))
             {
-                try
+                db.ReadDwgFile(BlockLibrary, FileShare.Read, true, "");
+
+                using (var TR = db.TransactionManager.StartTransaction())
                 {
-                    Autodesk.AutoCAD.DatabaseServices.BlockTable BT = TR.GetObject(db.BlockTableId, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForRead) as Autodesk.AutoCAD.DatabaseServices.BlockTable;
-                    // A library without the block returns null, just as a failed read does once
-                    // the exception is logged.
-                    if (BT.Has(BlockName))
+                    try
                     {
-                        using (Autodesk.AutoCAD.DatabaseServices.BlockTableRecord btr = TR.GetObject(BT[BlockName], Autodesk.AutoCAD.DatabaseServices.OpenMode.ForRead) as Autodesk.AutoCAD.DatabaseServices.BlockTableRecord)
+                        Autodesk.AutoCAD.DatabaseServices.BlockTable BT = TR.GetObject(db.BlockTableId, Autodesk.AutoCAD.DatabaseServices.OpenMode.ForRead) as Autodesk.AutoCAD.DatabaseServices.BlockTable;
+                        // A library without the block returns null, just as a failed read does once
+                        // the exception is logged.
+                        if (BT.Has(BlockName))
                         {
-                            return ConvertImage2BitmapImage( btr.PreviewIcon);
+                            using (Autodesk.AutoCAD.DatabaseServices.BlockTableRecord btr = TR.GetObject(BT[BlockName], Autodesk.AutoCAD.DatabaseServices.OpenMode.ForRead) as Autodesk.AutoCAD.DatabaseServices.BlockTableRecord)
+                            {
+                                return ConvertImage2BitmapImage( btr.PreviewIcon);
+                            }
                         }
                     }
-                }
-                catch (Exception ex)
-                {
-                    Program.LogEx(ex);
+                    catch (Exception ex)
+                    {
+                        Program.LogEx(ex);
+                    }
                 }
             }
             return null;

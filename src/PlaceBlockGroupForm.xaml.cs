@@ -392,6 +392,7 @@ namespace PlaceBlockGroup
                 Settings.Default.userUpstreamSpacing = pattern.UpstreamSpacing;
                 Settings.Default.userUpstreamCellPlacement = pattern.UpstreamPlacement;
                 Settings.Default.userUpstreamDisplayMember = pattern.UpstreamBlock.BlockDisplayMember;
+                Settings.Default.userUpstreamLibrary = pattern.UpstreamBlock.LibraryFilePath;
                 this.FillUpstreamCellCombo();
 
                 this.PopulateActiveUpStreamCellImage();
@@ -410,6 +411,7 @@ namespace PlaceBlockGroup
                 Block centerBlock = pattern.CenterBlock;
                 Settings.Default.userCenterCell = centerBlock.Name;
                 Settings.Default.userCenterDisplayMember = pattern.CenterBlock.BlockDisplayMember;
+                Settings.Default.userCenterLibrary = centerBlock.LibraryFilePath;
                 Settings.Default.userCenterOffset = pattern.CenterOffset;
                 this.FillCenterCellCombo();
 
@@ -428,6 +430,7 @@ namespace PlaceBlockGroup
                 Settings.Default.userDownstreamSpacing = pattern.DownstreamSpacing;
                 Settings.Default.userDownstreamCellPlacement = pattern.DownstreamPlacement;
                 Settings.Default.userDownstreamDisplayMember = pattern.DownstreamBlock.BlockDisplayMember;
+                Settings.Default.userDownStreamLibrary = pattern.DownstreamBlock.LibraryFilePath;
                 this.FillDownstreamCellCombo();
 
                 this.PopulateActiveDownStreamCellImage();
@@ -777,6 +780,7 @@ namespace PlaceBlockGroup
                 return;
             }
             string peltelinOrgFolder = peltelinKey.GetValue("PELTELIN_ORGANIZATION") as string;
+            peltelinKey.Close();
             if (string.IsNullOrEmpty(peltelinOrgFolder))
             {
                 return;
@@ -792,7 +796,7 @@ namespace PlaceBlockGroup
             }
             if (!File.Exists(dbSettingPath))
             {
-                dbSettingPath = BrowseForDbPath();
+                dbSettingPath = BrowseForDbPath("AEC Merge Database");
                 if (!File.Exists(dbSettingPath))
                 {
                     return;
@@ -827,6 +831,7 @@ namespace PlaceBlockGroup
                 return;
             }
             string peltelinOrgFolder = peltelinKey.GetValue("PELTELIN_ORGANIZATION") as string;
+            peltelinKey.Close();
             if (string.IsNullOrEmpty(peltelinOrgFolder))
             {
                 return;
@@ -842,7 +847,7 @@ namespace PlaceBlockGroup
             }
             if (!File.Exists(dbSettingPath))
             {
-                dbSettingPath = BrowseForDbPath();
+                dbSettingPath = BrowseForDbPath("Payitem Database");
                 if (!File.Exists(dbSettingPath))
                 {
                     return;
@@ -877,8 +882,9 @@ namespace PlaceBlockGroup
         /// <summary>
         /// Browses for database path.
         /// </summary>
+        /// <param name="title">The dialog's title, naming the database asked for.</param>
         /// <returns></returns>
-        private string BrowseForDbPath()
+        private string BrowseForDbPath(string title)
         {
             // Returns an empty string on cancel, which the callers' File.Exists checks treat as
             // not found.
@@ -886,7 +892,7 @@ namespace PlaceBlockGroup
 
             dialog.Filter = "Xml file (*.xml)|*.xml|All files (*.*)|*.*";
             dialog.Multiselect = false;
-            dialog.Title = "Payitem Database";
+            dialog.Title = title;
 
             if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
@@ -1679,10 +1685,10 @@ namespace PlaceBlockGroup
         /// <param name="stylebox">The stylebox.</param>
         private void EnableControlsBySpacingStyle(ComboBox stylebox)
         {
-            // Justification starts disabled and is enabled for Increment. The spacing box is
-            // disabled for Once and End Points.
+            // Justification starts disabled and is enabled for Increment and Once. The spacing box
+            // is disabled for Once and End Points.
             this.JustificationCell.IsEnabled = false;
-            if (stylebox.SelectedIndex == (int)SpacingStyleName.INCREMENT || this.SpacingStyleORD.SelectedIndex == (int)SpacingStyleName.ONCE)
+            if (stylebox.SelectedIndex == (int)SpacingStyleName.INCREMENT || stylebox.SelectedIndex == (int)SpacingStyleName.ONCE)
             {
                 this.JustificationCell.IsEnabled = true;
             }
