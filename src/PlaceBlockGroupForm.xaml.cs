@@ -53,7 +53,7 @@ namespace PlaceBlockGroup
         /// <summary>
         /// Holds the picked curve until CleanUpCurveEntity unhighlights and disposes it.
         /// </summary>
-        private Curve curveEntity1 { get; set; }
+        private Curve curveEntity { get; set; }
         /// <summary>
         /// Set by the side pick in AddBlocksToDrawing and read by DetermineOffsetToUse to choose
         /// the offset side.
@@ -1343,7 +1343,7 @@ namespace PlaceBlockGroup
         public void AddBlocksToDrawing()
         {
             // A curve must have been picked with the entity button before placing.
-            if (curveEntity1 == null)
+            if (curveEntity == null)
             {
                 Active.InfoMessage("Select Entity/Alignment and try again.");
                 return;
@@ -1351,11 +1351,11 @@ namespace PlaceBlockGroup
             Drawing.Draw draw = new Drawing.Draw(this.UpStreamBlockCollection, this.CenterBlockCollection, this.DownStreamBlockCollection);
             var selectedAligment = BlockGroupUtility.GetAlignmentByName(Settings.Default.userElementId);
 
-            draw.CurveEntity = curveEntity1;
+            draw.CurveEntity = curveEntity;
 
-            draw.SelectedCurveStartingPoint = this.curveEntity1.StartPoint;
+            draw.SelectedCurveStartingPoint = this.curveEntity.StartPoint;
 
-            draw.SelectedCurveEndingPoint = this.curveEntity1.EndPoint;
+            draw.SelectedCurveEndingPoint = this.curveEntity.EndPoint;
 
             // The Tag holds the Point3d set by the entity or point pick; the text box only shows
             // formatted text. Without a Tag the curve's own end is used and the fallback is
@@ -1366,7 +1366,7 @@ namespace PlaceBlockGroup
             }
             else
             {
-                draw.BeginPoint = curveEntity1.StartPoint;
+                draw.BeginPoint = curveEntity.StartPoint;
                 var message = "BeginPointC3D.Tag is null";
                 Program.Log(message);
                 Active.InfoMessage(message);
@@ -1377,7 +1377,7 @@ namespace PlaceBlockGroup
             }
             else
             {
-                draw.EndPoint = curveEntity1.EndPoint;
+                draw.EndPoint = curveEntity.EndPoint;
                 var message = "EndPointC3D.Tag is null";
                 Program.Log(message);
                 Active.InfoMessage(message);
@@ -1407,7 +1407,7 @@ namespace PlaceBlockGroup
             Active.InfoMessage("\n Selected Point: " + this.lastCursorPoint.ToString());
             // Extend is false, so the point stays within the curve and can be passed to
             // GetDistAtPoint.
-            Point3d ptClosestPoint = curveEntity1.GetClosestPointTo(res.Value, false);
+            Point3d ptClosestPoint = curveEntity.GetClosestPointTo(res.Value, false);
             draw.PointOnUserSelectedCurve = ptClosestPoint;
 
             Active.Editor.PointMonitor -= ph.SelectOffset_PointMonitor;
@@ -1463,16 +1463,16 @@ namespace PlaceBlockGroup
         private Curve DetermineOffsetToUse(ref double offset, Point3d pointOnCurve)
         {
             Database db = HostApplicationServices.WorkingDatabase;
-            if (curveEntity1 == null)
+            if (curveEntity == null)
             {
                 return null;
             }
             // pointOnCurve must lie on the curve for GetDistAtPoint; the caller passes the
             // unextended closest point.
-            double distToPoint = curveEntity1.GetDistAtPoint(pointOnCurve);
+            double distToPoint = curveEntity.GetDistAtPoint(pointOnCurve);
 
-            var posCurves = curveEntity1.GetOffsetCurves(offset);
-            var negCurves = curveEntity1.GetOffsetCurves(-offset);
+            var posCurves = curveEntity.GetOffsetCurves(offset);
+            var negCurves = curveEntity.GetOffsetCurves(-offset);
             // If the offset splits into several pieces on either side, the result is null and
             // offset is left unchanged.
             if (posCurves.Count > 1 || negCurves.Count > 1)
@@ -1792,12 +1792,12 @@ namespace PlaceBlockGroup
             {
                 return;
             }
-            if (curveEntity1 == null)
+            if (curveEntity == null)
             {
                 return;
             }
 
-            Point3d startPoint = BlockGroupUtility.ReadPointFromCurve(curveEntity1);
+            Point3d startPoint = BlockGroupUtility.ReadPointFromCurve(curveEntity);
 
             string formattedEndPoint = BlockGroupUtility.FormatPointString(startPoint, selAlignment);
             PlaceBlockGroup.Properties.Settings.Default.userEndPoint = formattedEndPoint;
@@ -1813,11 +1813,11 @@ namespace PlaceBlockGroup
             {
                 return;
             }
-            if (curveEntity1 == null)
+            if (curveEntity == null)
             {
                 return;
             }
-            Point3d startPoint = BlockGroupUtility.ReadPointFromCurve(curveEntity1);
+            Point3d startPoint = BlockGroupUtility.ReadPointFromCurve(curveEntity);
 
             string formattedBeginPoint = BlockGroupUtility.FormatPointString(startPoint, selAlignment);
 
@@ -1840,13 +1840,13 @@ namespace PlaceBlockGroup
             Settings.Default.userBeginPoint = "";
             Settings.Default.userEndPoint = "";
             selAlignment = null;
-            if (curveEntity1 == null)
+            if (curveEntity == null)
             {
                 return;
             }
-            curveEntity1.Unhighlight();
-            curveEntity1.Dispose();
-            curveEntity1 = null;
+            curveEntity.Unhighlight();
+            curveEntity.Dispose();
+            curveEntity = null;
         }
 
         /// <summary>
@@ -1866,15 +1866,15 @@ namespace PlaceBlockGroup
             }
 
             //set values
-            curveEntity1 = curveIO;
+            curveEntity = curveIO;
 
             PlaceBlockGroup.Properties.Settings.Default.userElementId = idText;
 
             //start and end
-            FormatPointFieldContent(selAlignment, curveEntity1);
+            FormatPointFieldContent(selAlignment, curveEntity);
             // These Tags hold the default range that AddBlocksToDrawing reads.
-            BeginPointC3D.Tag = curveEntity1.StartPoint;
-            EndPointC3D.Tag = curveEntity1.EndPoint;
+            BeginPointC3D.Tag = curveEntity.StartPoint;
+            EndPointC3D.Tag = curveEntity.EndPoint;
         }
 
         private void FormatPointFieldContent(Alignment selAlignment, Curve curveEntity)
