@@ -1072,7 +1072,7 @@ namespace PlaceBlockGroup
             PayItemUtility.UpstreamPayItem = this.FindPayItemFromCellNameAndCategory(category, Settings.Default.userUpstreamCell, Settings.Default.userUpstreamDisplayMember);
             foreach (PayItem pi in category.PayItems)
             {
-                upstreamBlockCollection.Add(BuidPIBlock(pi));
+                upstreamBlockCollection.Add(BuildPIBlock(pi));
             }
         }
 
@@ -1100,7 +1100,7 @@ namespace PlaceBlockGroup
             PayItemUtility.CenterPayItem = this.FindPayItemFromCellNameAndCategory(category, Settings.Default.userCenterCell, Settings.Default.userCenterDisplayMember);
             foreach (PayItem pi in category.PayItems)
             {
-                centerBlockCollection.Add(BuidPIBlock(pi));
+                centerBlockCollection.Add(BuildPIBlock(pi));
             }
         }
 
@@ -1128,11 +1128,11 @@ namespace PlaceBlockGroup
             PayItemUtility.DownstreamPayItem = this.FindPayItemFromCellNameAndCategory(category, Settings.Default.userDownstreamCell, Settings.Default.userDownstreamDisplayMember);
             foreach (PayItem pi in category.PayItems)
             {
-                downstreamBlockCollection.Add(BuidPIBlock(pi));
+                downstreamBlockCollection.Add(BuildPIBlock(pi));
             }
         }
 
-        internal static Block BuidPIBlock(PayItem pi)
+        internal static Block BuildPIBlock(PayItem pi)
         {
             // The Block keeps the pay item it was built from; the combos show it through
             // BlockDisplayMember.
@@ -1349,7 +1349,7 @@ namespace PlaceBlockGroup
                 return;
             }
             Drawing.Draw draw = new Drawing.Draw(this.UpStreamBlockCollection, this.CenterBlockCollection, this.DownStreamBlockCollection);
-            var selectedAligment = BlockGroupUtility.GetAlignmentByName(Settings.Default.userElementId);
+            var selectedAlignment = BlockGroupUtility.GetAlignmentByName(Settings.Default.userElementId);
 
             draw.CurveEntity = curveEntity;
 
@@ -1859,7 +1859,7 @@ namespace PlaceBlockGroup
             CleanUpCurveEntity();
             Curve curveIO = null;
             var idText = string.Empty;
-            BlockGroupUtility.PomptUserForEntity(ref curveIO, ref selAlignment, ref idText);
+            BlockGroupUtility.PromptUserForEntity(ref curveIO, ref selAlignment, ref idText);
             if (curveIO == null)
             {
                 return;

@@ -34,7 +34,7 @@ namespace PlaceBlockGroup
         private void TreeCategories_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
             Category category = e.NewValue as Category;
-            this.BlockCollection = category == null ? new List<Block>() : category.PayItems.Select(PlaceBlockGroupForm.BuidPIBlock).ToList();
+            this.BlockCollection = category == null ? new List<Block>() : category.PayItems.Select(PlaceBlockGroupForm.BuildPIBlock).ToList();
             this.ListPayItems.ItemsSource = this.BlockCollection;
         }
 

@@ -48,7 +48,7 @@ namespace PlaceBlockGroupC3D.Tests
             Curve curve = null;
             Alignment alignment = null;
             string name = null;
-            BlockGroupUtility.PomptUserForEntity(ref curve, ref alignment, ref name);
+            BlockGroupUtility.PromptUserForEntity(ref curve, ref alignment, ref name);
             Draw draw = this.NewDraw(curve, BlockGroupUtility.ReadPointFromCurve(curve), BlockGroupUtility.ReadPointFromCurve(curve), 20);
             draw.UpstreamOffset = -3;
             draw.CenterOffset = 2;

@@ -21,7 +21,7 @@ namespace PlaceBlockGroupC3D.Tests
             Alignment alignment = null;
             string message = null;
 
-            BlockGroupUtility.PomptUserForEntity(ref curve, ref alignment, ref message);
+            BlockGroupUtility.PromptUserForEntity(ref curve, ref alignment, ref message);
 
             Assert.IsType<Alignment>(curve);
             Assert.Same(curve, alignment);
@@ -36,7 +36,7 @@ namespace PlaceBlockGroupC3D.Tests
             Alignment alignment = null;
             string message = null;
 
-            BlockGroupUtility.PomptUserForEntity(ref curve, ref alignment, ref message);
+            BlockGroupUtility.PromptUserForEntity(ref curve, ref alignment, ref message);
 
             Assert.IsType<Polyline>(curve);
             Assert.Null(alignment);
@@ -51,7 +51,7 @@ namespace PlaceBlockGroupC3D.Tests
             Alignment alignment = null;
             string message = "before";
 
-            BlockGroupUtility.PomptUserForEntity(ref curve, ref alignment, ref message);
+            BlockGroupUtility.PromptUserForEntity(ref curve, ref alignment, ref message);
 
             Assert.Null(curve);
             Assert.Null(alignment);
