@@ -1178,22 +1178,21 @@ namespace PlaceBlockGroup
         private void BrowseUpstreamCell_Click(object sender, RoutedEventArgs e)
         {
             this.upstreamBlockCollection.Clear();
-            // pid here is the dialog window, not the pay-item database field. The list was cleared
-            // before the dialog opened, so a cancel leaves the combo empty.
-            var pid = this.OpenPID();
+            // The list was cleared before the dialog opened, so a cancel leaves the combo empty.
+            var window = this.OpenPID();
 
-            if (pid == null)
+            if (window == null)
             {
                 return;
             }
-            foreach (Block blk in pid.BlockCollection)
+            foreach (Block blk in window.BlockCollection)
             {
                 this.upstreamBlockCollection.Add(blk);
             }
 
-            Settings.Default.userUpstreamCell = pid.SelectedBlock.Name;
-            Settings.Default.userUpstreamDisplayMember = pid.SelectedBlock.BlockDisplayMember;
-            Settings.Default.userUpstreamLibrary = pid.SelectedBlock.LibraryFilePath;
+            Settings.Default.userUpstreamCell = window.SelectedBlock.Name;
+            Settings.Default.userUpstreamDisplayMember = window.SelectedBlock.BlockDisplayMember;
+            Settings.Default.userUpstreamLibrary = window.SelectedBlock.LibraryFilePath;
 
             Category category = this.FindCategoryFromBlockMemberDisplay(Settings.Default.userUpstreamDisplayMember, Settings.Default.userUpstreamCell);
             if (category == null)
@@ -1203,7 +1202,7 @@ namespace PlaceBlockGroup
             PayItemUtility.UpstreamPayItem = FindPayItemFromCellNameAndCategory(category, Settings.Default.userUpstreamCell, Settings.Default.userUpstreamDisplayMember);
             // Upstream settings are saved only after a category is found.
             Settings.Default.Save();
-            var theImage = this.PreviewCell(pid.SelectedBlock.LibraryFilePath, pid.SelectedBlock.Name, Settings.Default.userUpstreamField);
+            var theImage = this.PreviewCell(window.SelectedBlock.LibraryFilePath, window.SelectedBlock.Name, Settings.Default.userUpstreamField);
 
             if (theImage != null)
             {
@@ -1221,19 +1220,19 @@ namespace PlaceBlockGroup
         {
             this.centerBlockCollection.Clear();
 
-            var pid = this.OpenPID();
-            if (pid == null)
+            var window = this.OpenPID();
+            if (window == null)
             {
                 return;
             }
-            foreach (Block blk in pid.BlockCollection)
+            foreach (Block blk in window.BlockCollection)
             {
                 this.centerBlockCollection.Add(blk);
             }
 
-            Settings.Default.userCenterCell = pid.SelectedBlock.Name;
-            Settings.Default.userCenterDisplayMember = pid.SelectedBlock.BlockDisplayMember;
-            Settings.Default.userCenterLibrary = pid.SelectedBlock.LibraryFilePath;
+            Settings.Default.userCenterCell = window.SelectedBlock.Name;
+            Settings.Default.userCenterDisplayMember = window.SelectedBlock.BlockDisplayMember;
+            Settings.Default.userCenterLibrary = window.SelectedBlock.LibraryFilePath;
             // Center settings are saved before the category lookup, so the choice persists even
             // when no category matches.
             Settings.Default.Save();
@@ -1252,7 +1251,7 @@ namespace PlaceBlockGroup
             this.CenterImage.Source = null;
 
             //set image
-            var theImage = PreviewCell(pid.SelectedBlock.LibraryFilePath, pid.SelectedBlock.Name, Settings.Default.userCenterField);
+            var theImage = PreviewCell(window.SelectedBlock.LibraryFilePath, window.SelectedBlock.Name, Settings.Default.userCenterField);
             if (theImage != null)
             {
                 this.CenterImage.Source = theImage;
@@ -1268,19 +1267,19 @@ namespace PlaceBlockGroup
         private void BrowseDownstreamCell_Click(object sender, RoutedEventArgs e)
         {
             this.downstreamBlockCollection.Clear();
-            var pid = this.OpenPID();
-            if (pid == null)
+            var window = this.OpenPID();
+            if (window == null)
             {
                 return;
             }
-            foreach (Block blk in pid.BlockCollection)
+            foreach (Block blk in window.BlockCollection)
             {
                 this.downstreamBlockCollection.Add(blk);
             }
 
-            Settings.Default.userDownstreamCell = pid.SelectedBlock.Name;
-            Settings.Default.userDownstreamDisplayMember = pid.SelectedBlock.BlockDisplayMember;
-            Settings.Default.userDownStreamLibrary = pid.SelectedBlock.LibraryFilePath;
+            Settings.Default.userDownstreamCell = window.SelectedBlock.Name;
+            Settings.Default.userDownstreamDisplayMember = window.SelectedBlock.BlockDisplayMember;
+            Settings.Default.userDownStreamLibrary = window.SelectedBlock.LibraryFilePath;
 
             Category category = this.FindCategoryFromBlockMemberDisplay(Settings.Default.userDownstreamDisplayMember, Settings.Default.userDownstreamCell);
 
@@ -1297,7 +1296,7 @@ namespace PlaceBlockGroup
             this.DownstreamImage.Source = null;
 
             //set image
-            BitmapImage theImage = this.PreviewCell(pid.SelectedBlock.LibraryFilePath, pid.SelectedBlock.Name, Settings.Default.userDownstreamField);
+            BitmapImage theImage = this.PreviewCell(window.SelectedBlock.LibraryFilePath, window.SelectedBlock.Name, Settings.Default.userDownstreamField);
 
             if (theImage != null)
             {
