@@ -785,7 +785,7 @@ namespace PlaceBlockGroup
             {
                 return;
             }
-            dbSettingPath = System.IO.Path.Combine(peltelinOrgFolder, @"PELTELIN\Asset Manager\AECMERGE.XML"); ;
+            dbSettingPath = System.IO.Path.Combine(peltelinOrgFolder, @"PELTELIN\Asset Manager\AECMERGE.XML");
 
             if (File.Exists(dbSettingPath))
             {
@@ -836,7 +836,7 @@ namespace PlaceBlockGroup
             {
                 return;
             }
-            dbSettingPath = System.IO.Path.Combine(peltelinOrgFolder, @"PELTELIN\StandardsData\payitemdb.xml"); ;
+            dbSettingPath = System.IO.Path.Combine(peltelinOrgFolder, @"PELTELIN\StandardsData\payitemdb.xml");
 
             if (File.Exists(dbSettingPath))
             {
@@ -909,7 +909,7 @@ namespace PlaceBlockGroup
         {
             // A pay item without a library gives an empty path rather than the Blocks folder
             // itself.
-            if (string.IsNullOrWhiteSpace(pi.attributes.BlockLibrary) || string.IsNullOrEmpty(pi.attributes.BlockLibrary))
+            if (string.IsNullOrWhiteSpace(pi.attributes.BlockLibrary))
             {
                 return string.Empty;
             }
@@ -950,7 +950,7 @@ namespace PlaceBlockGroup
         /// </returns>
         private bool PIMatchSelectedCombo(PayItem pi, string pinumber)
         {
-            if (string.IsNullOrWhiteSpace(pi.attributes.Id) || string.IsNullOrEmpty(pi.attributes.Id))
+            if (string.IsNullOrWhiteSpace(pi.attributes.Id))
             {
                 return false;
             }
@@ -970,7 +970,7 @@ namespace PlaceBlockGroup
         /// <returns></returns>
         private bool PIEqualsCellName(PayItem pi, string cellname)
         {
-            if (string.IsNullOrWhiteSpace(pi.attributes.Block) || string.IsNullOrEmpty(pi.attributes.Block))
+            if (string.IsNullOrWhiteSpace(pi.attributes.Block))
             {
                 return false;
             }
@@ -1157,13 +1157,7 @@ namespace PlaceBlockGroup
         private BitmapImage PreviewCell(string library, string cell, string field)
         {
             BuildPreviews build = new BuildPreviews(library, cell, field);
-            BitmapImage bmpImage = build.BuildPreview();
-
-            if (bmpImage != null)
-            {
-                return bmpImage;
-            }
-            return null;
+            return build.BuildPreview();
         }
 
         #endregion FillCombo
@@ -1390,8 +1384,6 @@ namespace PlaceBlockGroup
             draw.DownstreamOffset = Settings.Default.userDownstreamOffset;
             draw.SpacingAmount = Settings.Default.userSpacing;
 
-            Database db = HostApplicationServices.WorkingDatabase;
-
             // Object snaps are turned off for the side pick so the point is taken where the cursor
             // is. The user's OSMODE is put back afterwards.
             var oldOSMode = Autodesk.AutoCAD.ApplicationServices.Core.Application.GetSystemVariable("OSMODE");
@@ -1461,7 +1453,6 @@ namespace PlaceBlockGroup
         /// </summary>
         private Curve DetermineOffsetToUse(ref double offset, Point3d pointOnCurve)
         {
-            Database db = HostApplicationServices.WorkingDatabase;
             if (curveEntity == null)
             {
                 return null;
@@ -1750,12 +1741,12 @@ namespace PlaceBlockGroup
         /// </summary>
         private void AngleType_LostFocus(object sender, RoutedEventArgs e)
         {
-            this.TextBoxAngle.IsEnabled = this.AngleType.Text == "Absolute" ? true : false;
+            this.TextBoxAngle.IsEnabled = this.AngleType.Text == "Absolute";
         }
 
         private void AngleType_Loaded(object sender, RoutedEventArgs e)
         {
-            this.TextBoxAngle.IsEnabled = this.AngleType.Text == "Absolute" ? true : false;
+            this.TextBoxAngle.IsEnabled = this.AngleType.Text == "Absolute";
         }
 
         private Visibility FieldIsVisible(Block block)
@@ -1885,8 +1876,8 @@ namespace PlaceBlockGroup
             {
                 // In this custom format '+' is literal and digits fill from the right: 1234.5
                 // gives "12+34.5", 50.25 gives "00+50.25", and 12345.678 gives "123+45.68".
-                beginPointText = string.Format("{0}", selAlignment.StartingStation.ToString("00+##.##"));
-                endPointText = string.Format("{0}", selAlignment.EndingStation.ToString("00+##.##"));
+                beginPointText = selAlignment.StartingStation.ToString("00+##.##");
+                endPointText = selAlignment.EndingStation.ToString("00+##.##");
             }
             else
             {
