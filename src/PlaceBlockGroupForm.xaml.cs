@@ -727,7 +727,7 @@ namespace PlaceBlockGroup
                 this.SpacingStyleC3D.Text = selectedItem;
                 return;
             }
-            this.SpacingStyleC3D.SelectedIndex = 0;
+            this.SpacingStyleC3D.SelectedIndex = (int)SpacingStyleName.INCREMENT;
         }
 
         #endregion UI applications and control settings
